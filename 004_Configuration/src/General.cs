@@ -95,6 +95,21 @@ namespace Configuration
         public int AutoRun { get; set; }
 
         /// <summary>
+        /// History keeping: the SMS and fax storages prune past these sizes (MB) and ages (days).
+        /// </summary>
+        [RegValue("HistorySMSSize", 10, RegistryValueKind.DWord)]
+        public int HistorySMSSize { get; set; }
+
+        [RegValue("HistorySMSTime", 14, RegistryValueKind.DWord)]
+        public int HistorySMSTime { get; set; }
+
+        [RegValue("HistoryFaxSize", 10, RegistryValueKind.DWord)]
+        public int HistoryFaxSize { get; set; }
+
+        [RegValue("HistoryFaxTime", 14, RegistryValueKind.DWord)]
+        public int HistoryFaxTime { get; set; }
+
+        /// <summary>
         /// The getter and setter are each atomic, but the bit setters below read and then write, so
         /// concurrent changes to different flags can lose one another.
         /// </summary>
