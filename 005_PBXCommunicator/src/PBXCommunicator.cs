@@ -740,7 +740,7 @@ namespace PBXCommunicator
         {
             if (command.Command == PBXCommandName.Unsubscribe)
             {
-                foreach (var subscription in _Subscriptions)
+                foreach (var subscription in _Subscriptions.ToList())
                 {
                     if (subscription.Value.Type == command.Type)
                     {

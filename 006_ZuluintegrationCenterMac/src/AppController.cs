@@ -199,7 +199,7 @@ namespace ZuluintegrationCenterMac
 			// Set disable of menu items if PBX is not connected
 			if (menuItem != _itemQuit && menuItem != _itemConfiguration && menuItem != _itemAbout) {
 				PBXCommunicator.PBXCommunicator pbxCommunicator = PBXCommunicator.PBXCommunicator.Get ();
-				return pbxCommunicator.Status == PBXCommunicatorStatus.Connected;
+				return pbxCommunicator.Status == PBXCommunicatorStatus.LoggedIn;
 			} else {
 				return true;
 			}
@@ -228,7 +228,7 @@ namespace ZuluintegrationCenterMac
 			itemOutgoingCall.Activated += (sender, e) => {
 				// The status is checked again on click, because the menu could have been opened
 				// while still connected.
-				if(communicator.Status == PBXCommunicatorStatus.Connected){
+				if(communicator.Status == PBXCommunicatorStatus.LoggedIn){
 					OutgoingCall(string.Empty, itemOutgoingCall);
 				}
 			};
@@ -237,7 +237,7 @@ namespace ZuluintegrationCenterMac
 			// Sms
 			NSMenuItem itemOutgoingSms = new NSMenuItem("Outgoing SMS");
 			itemOutgoingSms.Activated += (sender, e) => {
-				if(communicator.Status == PBXCommunicatorStatus.Connected){
+				if(communicator.Status == PBXCommunicatorStatus.LoggedIn){
 					OutgoingSms(string.Empty, string.Empty, itemOutgoingSms);
 				}
 			};
@@ -246,7 +246,7 @@ namespace ZuluintegrationCenterMac
 			// Fax
 			NSMenuItem itemOutgoingFax = new NSMenuItem("Outgoing fax");
 			itemOutgoingFax.Activated += (sender, e) => {
-				if(communicator.Status == PBXCommunicatorStatus.Connected){
+				if(communicator.Status == PBXCommunicatorStatus.LoggedIn){
 					OutgoingFax(string.Empty, string.Empty,  itemOutgoingFax);
 				}
 			};
@@ -332,7 +332,7 @@ namespace ZuluintegrationCenterMac
 					itmOtherState.State = NSCellStateValue.On;
 				}
 				itmOtherState.Activated += (sender, e) => {
-					if (communicator.Status == PBXCommunicatorStatus.Connected) {
+					if (communicator.Status == PBXCommunicatorStatus.LoggedIn) {
 						// st is the loop variable; C# foreach makes a fresh variable on each pass,
 						// so each item sets its own state.
 						communicator.SetPresenceState (st);

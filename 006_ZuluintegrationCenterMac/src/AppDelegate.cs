@@ -187,7 +187,7 @@ namespace ZuluintegrationCenterMac
 			pbxCommunicator.OnTimer ();
 			// The icon, tooltip and presence menu are only updated from presence data while
 			// connected; otherwise the disconnected icon is shown.
-			if(pbxCommunicator.Status == PBXCommunicatorStatus.Connected){
+			if(pbxCommunicator.Status == PBXCommunicatorStatus.LoggedIn){
 				// Change icon
 				if(pbxCommunicator.CurrentPresenceState != null){
 					

@@ -44,9 +44,9 @@ namespace ZuluintegrationCenterMac
                 {
                     switch (_FormContext.GetColumnType (idx))
                     {
-                        case HistoryColumnType.String:
+                        case HistoryColumnType.Text:
                             return new NSString (GetItemString (item, idx));
-                        case HistoryColumnType.Url:
+                        case HistoryColumnType.Link:
                             return new NSUrl (GetItemString (item, idx), string.Empty);
                         default:
                             return new NSString (string.Empty);

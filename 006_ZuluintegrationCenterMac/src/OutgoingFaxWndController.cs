@@ -69,6 +69,8 @@ namespace ZuluintegrationCenterMac
         public override void AwakeFromNib()
         {
             SetupFileList();
+            tbRecipientPhone.StringValue = _faxData.RecipientPhoneNumber;
+            tbRecipientName.StringValue = _faxData.RecipientName;
         }
 
         #region Actions

@@ -16,21 +16,18 @@ namespace Core.Tests
             return Path.Combine(Path.GetTempPath(), "zulu-storage-" + Guid.NewGuid().ToString("N"));
         }
 
-        /// <summary>Add saves on a background task; waits until the saved file reads back with one item.</summary>
-        static void WaitSaved<T>(Func<StorageFolder<T>> reopen, Func<StorageItem<T>, bool> lastKept)
+        /// <summary>
+        /// Add prunes and saves on a background task: waits until the storage holds just the item
+        /// expected, then gives the save time to close the file (reading it meanwhile would make
+        /// the save fail).
+        /// </summary>
+        static void WaitSaved<T>(StorageFolder<T> storage, Func<StorageItem<T>, bool> lastKept)
         {
-            for (int i = 0; i < 100; i++)
+            for (int i = 0; i < 100 && !(storage.GetItems().Count() == 1 && lastKept(storage.GetItems().First())); i++)
             {
-                var items = reopen().GetItems().ToList();
-                if (items.Count == 1 && lastKept(items[0]))
-                {
-                    // Gives the writer time to close the file: a save that starts while another
-                    // still holds it open fails.
-                    Thread.Sleep(200);
-                    return;
-                }
                 Thread.Sleep(50);
             }
+            Thread.Sleep(1000);
         }
 
         [Fact]
@@ -40,11 +37,7 @@ namespace Core.Tests
             sms.AddIncoming(new InSmsData { PhoneNumber = "5550001", Message = "old" }, DateTime.Now.AddDays(-15));
             sms.AddOutgoing(new OutSmsData { RecipientPhoneNumber = "5550002", MyPhoneNumber = "5551000", Message = "new" }, DateTime.Now);
 
-            // The pruning runs with the save, on a background task.
-            for (int i = 0; i < 100 && sms.GetItems().Count() > 1; i++)
-            {
-                Thread.Sleep(50);
-            }
+            WaitSaved(sms, i => i.Data.Message == "new");
 
             var item = sms.GetItems().Single();
             Assert.Equal(StorageItem<StorageSMSData>.EDirection.Outgoing, item.Direction);
@@ -68,26 +61,22 @@ namespace Core.Tests
         public void FaxHistoryCountsItsFilesTowardTheSizeDeletesThemWhenPrunedAndIsReadBackAfterARestart()
         {
             var folder = NewFolder();
-            Func<StorageFolder<StorageFaxData>> reopen = () =>
-            {
-                var f = new StorageFolderFaxes(folder, 2, TimeSpan.FromDays(14));
-                f.Read();
-                return f;
-            };
             var faxes = new StorageFolderFaxes(folder, 2, TimeSpan.FromDays(14));
             var big = new InFaxData { SenderPhoneNumber = "5550003" };
             big.Files.Add(new FileFaxData_String { Base64 = Convert.ToBase64String(new byte[1500 * 1024]), MimeType = "application/pdf" });
             faxes.AddIncoming(big, DateTime.Now.AddMinutes(-1));
-            WaitSaved(reopen, i => i.Data.Phone == "5550003");
+            WaitSaved(faxes, i => i.Data.Phone == "5550003");
             var faxFolder = faxes.GetItems().Single().Data.FileFolder;
             Assert.Single(Directory.GetFiles(faxFolder, "fax_*.pdf"));
 
             var small = new InFaxData { SenderPhoneNumber = "5550004" };
             small.Files.Add(new FileFaxData_String { Base64 = Convert.ToBase64String(new byte[1024 * 1024]), MimeType = "image/tiff" });
             faxes.AddIncoming(small, DateTime.Now);
-            WaitSaved(reopen, i => i.Data.Phone == "5550004");
+            WaitSaved(faxes, i => i.Data.Phone == "5550004");
 
-            var kept = reopen().GetItems().Single();
+            var restarted = new StorageFolderFaxes(folder, 2, TimeSpan.FromDays(14));
+            restarted.Read();
+            var kept = restarted.GetItems().Single();
             Assert.Equal("5550004", kept.Data.Phone);
             Assert.Equal(1, kept.Data.NumberOfFiles);
             Assert.Equal(1024 * 1024, kept.Data.SizeOfFiles);
