@@ -23,8 +23,13 @@ namespace Core.Tests
         /// </summary>
         static void WaitSaved<T>(StorageFolder<T> storage, Func<StorageItem<T>, bool> lastKept)
         {
-            for (int i = 0; i < 100 && !(storage.GetItems().Count() == 1 && lastKept(storage.GetItems().First())); i++)
+            for (int i = 0; i < 100; i++)
             {
+                var items = storage.GetItems().ToList();
+                if (items.Count == 1 && lastKept(items[0]))
+                {
+                    break;
+                }
                 Thread.Sleep(50);
             }
             Thread.Sleep(1000);
