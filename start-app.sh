@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts the app (part 006) under Mono with the stand-ins of stubs/: builds it if needed, installs
-# stubs/osascript at /usr/bin/osascript where none is there, and puts stubs/ (xdg-open) on PATH.
+# stubs/osascript at /usr/bin/osascript where none is there.
 # The app reads typed lines on standard input (see README). "--install" only installs the stand-ins.
 set -e
 cd "$(dirname "$0")"
@@ -12,5 +12,4 @@ exe=006_ZuluintegrationCenterMac/bin/Debug/net48/ZuluintegrationCenterMac.exe
 if [ ! -f "$exe" ] || [ -n "$(find 00* stubs -newer "$exe" \( -name '*.cs' -o -name '*.csproj' -o -name '*.xib' \) -not -path '*/obj/*' | head -1)" ]; then
 	dotnet build 006_ZuluintegrationCenterMac/ZuluintegrationCenterMac.csproj >&2
 fi
-export PATH="$PWD/stubs:$PATH"
 exec mono "$exe" "$@"

@@ -65,12 +65,6 @@ namespace PBXServer
         readonly List<PBXSession> _Sessions = new List<PBXSession>();
         readonly Dictionary<string, PBXSettings.State> _UserStates = new Dictionary<string, PBXSettings.State>();
         int _SmsId;
-        /// <summary>
-        /// Over TLS, Mono's SslStream lets a client's BeginWrite wait until its pending BeginRead
-        /// ends, so a client command waits until the server sends something: a WebSocket ping
-        /// this often (each waiting as long for its pong) keeps client commands flowing.
-        /// </summary>
-        const int PingMs = 50;
 
         public PBXSettings Settings { get; }
         public string FaxFolder { get; }
@@ -90,36 +84,16 @@ namespace PBXServer
             {
                 _Server.SslConfiguration.ServerCertificate = certificate;
                 _Server.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
-                _Server.WaitTime = TimeSpan.FromMilliseconds(PingMs);
             }
             _Server.Log.Output = (data, file) => Print("[websocket] {0}", data.Message.Split('\n')[0]);
             _Server.AddWebSocketService<PBXSession>("/", s => s.Server = this);
             _Server.Start();
-            if (certificate != null)
-            {
-                new Thread(Ping) { IsBackground = true }.Start();
-            }
             Print("PBX stand-in listening on {0}://localhost:{1}", certificate != null ? "wss" : "ws", port);
         }
 
         public void Stop()
         {
             _Server.Stop();
-        }
-
-        void Ping()
-        {
-            var server = _Server;
-            while (server.IsListening)
-            {
-                Thread.Sleep(PingMs);
-                PBXSession[] sessions;
-                lock (this) sessions = _Sessions.ToArray();
-                foreach (var session in sessions)
-                {
-                    session.Ping();
-                }
-            }
         }
 
         public void Print(string format, params object[] args)

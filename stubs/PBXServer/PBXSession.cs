@@ -27,11 +27,6 @@ namespace PBXServer
             Send(message.ToString(Formatting.None));
         }
 
-        public void Ping()
-        {
-            Context.WebSocket.Ping();
-        }
-
         public void Drop()
         {
             Sessions.CloseSession(ID);
