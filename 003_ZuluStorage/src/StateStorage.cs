@@ -11,6 +11,7 @@ namespace ZuluStorage
     public class StateStorage
     {
         private SavedState _State;
+        private readonly object _Lock = new object();
         private string _FilePath;
         protected ILog _Log = LogManager.GetLogger(typeof(SavedState));
 
@@ -24,7 +25,7 @@ namespace ZuluStorage
         }
 
         public SavedState State
-        { get { lock (_State) { return _State; } } }
+        { get { lock (_Lock) { return _State; } } }
 
         public void Read()
         {
@@ -36,11 +37,11 @@ namespace ZuluStorage
                     var xmlSerializer = new XmlSerializer(typeof(SavedState));
                     using (StreamReader streamReader = new StreamReader(_FilePath))
                     {
-                        lock (_State)
+                        lock (_Lock)
                         {
-                            // This replaces the object that is locked on. Callers that keep an
-                            // older State reference do not see the loaded values.
-                            _State = xmlSerializer.Deserialize(streamReader) as SavedState;
+                            // Callers that keep an older State reference do not see the loaded
+                            // values. A file that holds no state leaves the current one.
+                            _State = xmlSerializer.Deserialize(streamReader) as SavedState ?? _State;
                         }
                     }
                 }
@@ -66,7 +67,7 @@ namespace ZuluStorage
 
                 using (StreamWriter file = new StreamWriter(_FilePath))
                 {
-                    lock (_State)
+                    lock (_Lock)
                     {
                         xmlSerializer.Serialize(file, _State);
                     }

@@ -44,9 +44,11 @@ namespace ZuluStorage
                     {
                         lock (_Items)
                         {
-                            // Replaces the whole list with the file contents. Items added in
-                            // memory before Read are dropped.
-                            _Items = xmlSerializer.Deserialize(streamReader) as List<StorageItem<T>>;
+                            // Replaces the contents of the list, which is also the lock, with the
+                            // file contents. Items added in memory before Read are dropped.
+                            var items = xmlSerializer.Deserialize(streamReader) as List<StorageItem<T>>;
+                            _Items.Clear();
+                            _Items.AddRange(items);
                         }
                         OnStorageChanged();
                     }
@@ -84,12 +86,11 @@ namespace ZuluStorage
 
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<StorageItem<T>>));
 
+                // One save at a time: writes from quick additions would collide on the file.
+                lock (_Items)
                 using (StreamWriter file = new StreamWriter(fullFile))
                 {
-                    lock (_Items)
-                    {
-                        xmlSerializer.Serialize(file, _Items);
-                    }
+                    xmlSerializer.Serialize(file, _Items);
 
                     file.Flush();
                     file.Close();
@@ -132,8 +133,7 @@ namespace ZuluStorage
         }
 
         /// <summary>
-        /// Size is measured as the length of the serialized XML buffer. That buffer can be larger
-        /// than the bytes actually written.
+        /// Size is measured as the length of the serialized XML.
         /// </summary>
         protected virtual long GetSize()
         {
@@ -144,7 +144,7 @@ namespace ZuluStorage
                 xmlSerializer.Serialize(memoryStream, _Items);
             }
 
-            return memoryStream.GetBuffer().Length;
+            return memoryStream.Length;
         }
 
         /// <summary>

@@ -76,11 +76,14 @@ namespace ZuluStorage
 
                 string folder = Path.Combine(_FolderPath, data.FileFolder);
 
-                // CopyTo without overwrite throws if two attachments share a name, and then the
-                // fax is not recorded.
+                // An attachment whose name is taken already is copied as name_2.ext, name_3.ext...
                 foreach (FileInfo fi in outFaxData.Files)
                 {
                     var destPath = Path.Combine(folder, fi.Name);
+                    for (int n = 2; File.Exists(destPath); n++)
+                    {
+                        destPath = Path.Combine(folder, string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(fi.Name), n, fi.Extension));
+                    }
                     fi.CopyTo(destPath);
                     data.SizeOfFiles += fi.Length;
                 }
@@ -151,12 +154,13 @@ namespace ZuluStorage
                 ticks++;
                 path = Path.Combine(fullFolder, string.Format("fax_{0}.{1}", ticks, MIMEAssistant.GetFileExt(fs.MimeType)));
             }
-            var stream = File.Create(path);
             var bytes = Base64Converter.ConvertFromBase64(fs.Base64);
             // Returns the decoded byte count, which SizeOfFiles adds up.
             var res = bytes.Length;
-            stream.Write(bytes, 0, bytes.Length);
-            stream.Close();
+            using (var stream = File.Create(path))
+            {
+                stream.Write(bytes, 0, bytes.Length);
+            }
 
             return res;
         }

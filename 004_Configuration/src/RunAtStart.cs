@@ -34,8 +34,7 @@ namespace Configuration
                 else
                 {
                     // Opens the Run key writable; deleting is skipped when the key or value is
-                    // missing, so turning it off twice does not throw. The opened key is not
-                    // disposed.
+                    // missing, so turning it off twice does not throw.
                     Microsoft.Win32.RegistryKey key = Registry.CurrentUser.OpenSubKey(KeyName, true);
                     if (key != null)
                     {
@@ -43,6 +42,7 @@ namespace Configuration
                         {
                             key.DeleteValue(ValueName);
                         }
+                        key.Close();
                     }
                 }
             }

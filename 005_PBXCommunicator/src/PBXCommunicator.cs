@@ -66,6 +66,10 @@ namespace PBXCommunicator
         StateStorage _StateStorage;
         PBXSocketClient _SocketClient = new PBXSocketClient();
         /// <summary>
+        /// Guards _SocketClient, which ConnectSocketClient replaces.
+        /// </summary>
+        readonly object _SocketLock = new object();
+        /// <summary>
         /// Keyed by the action ID sent with each command; an entry is removed once its single reply
         /// arrives.
         /// </summary>
@@ -79,8 +83,8 @@ namespace PBXCommunicator
         ManualResetEvent _DisconnectEvent = new ManualResetEvent(false);
 
         /// <summary>
-        /// Refreshed on open and on every received message; OnTimer compares it against
-        /// DisconnectTimeout.
+        /// Refreshed on open, on every received message and on a repeated first attempt; OnTimer
+        /// compares it against DisconnectTimeout.
         /// </summary>
         DateTime _LastDataReceived = DateTime.Now;
 
@@ -111,7 +115,7 @@ namespace PBXCommunicator
 
         /// <summary>
         /// Errors are logged and not rethrown, so a failed start leaves Status as it was and
-        /// OnTimer only reconnects once Status is Disconnected.
+        /// OnTimer reconnects while Status is Disconnected, or still Starting past DisconnectTimeout.
         /// </summary>
         public void Start(string serverUrl, string userName, string password, StateStorage stateStorage)
         {
@@ -180,14 +184,23 @@ namespace PBXCommunicator
         }
 
         /// <summary>
-        /// Called periodically: reconnects while Disconnected, and while connected sends a ping and
-        /// drops the socket once data has been silent too long.
+        /// Called periodically: reconnects while Disconnected or still Starting too long, and while
+        /// connected sends a ping and drops the socket once data has been silent too long.
         /// </summary>
         public void OnTimer()
         {
             var generalConfig = Configuration.General.Get();
             switch (Status)
             {
+                case PBXCommunicatorStatus.Starting:
+                    // A first attempt that neither opened nor closed within DisconnectTimeout is
+                    // made again.
+                    if ((DateTime.Now - _LastDataReceived).TotalMilliseconds > generalConfig.DisconnectTimeout)
+                    {
+                        _LastDataReceived = DateTime.Now;
+                        ConnectSocketClient();
+                    }
+                    break;
                 case PBXCommunicatorStatus.Disconnected:
                     ConnectSocketClient();
                     break;
@@ -235,11 +248,11 @@ namespace PBXCommunicator
 
         /// <summary>
         /// With no sender given, the first DID from the last SMS DID list is used; SmsIds stays
-        /// null until that list has been received with SMS enabled.
+        /// null until that list has been received with SMS enabled, and no sender is then set.
         /// </summary>
         public void OutgoingSms(string from, string number, string text)
         {
-            if (string.IsNullOrEmpty(from) && SmsIds.Count > 0)
+            if (string.IsNullOrEmpty(from) && SmsIds != null && SmsIds.Count > 0)
             {
                 from = SmsIds[0].ToString();
             }
@@ -267,6 +280,7 @@ namespace PBXCommunicator
                     Data = Base64Converter.ConvertToBase64(fileData.Stream),
                     MimeType = fileData.MimeType
                 });
+                fileData.Stream.Close();
             }
 
             SendTypedCommand(
@@ -535,8 +549,8 @@ namespace PBXCommunicator
                                     var callData = new InCallData() 
                                     { 
                                         Action = pbxCallData.Action, 
-                                        PhoneNumber = pbxCallData.From.CallerIdNum,
-                                        CallerId = pbxCallData.From.CallerIdName
+                                        PhoneNumber = pbxCallData.From != null ? pbxCallData.From.CallerIdNum : string.Empty,
+                                        CallerId = pbxCallData.From != null ? pbxCallData.From.CallerIdName : string.Empty
                                     };
 
                                     if (pbxCallData.CallPop != null)
@@ -701,12 +715,11 @@ namespace PBXCommunicator
         }
 
         /// <summary>
-        /// Locks on the current client object; ConnectSocketClient replaces that object, so later
-        /// callers lock a different instance.
+        /// Takes the same lock as ConnectSocketClient, so a send never meets a half-made client.
         /// </summary>
         private void SendCommand(PBXCommand command)
         {
-            lock (_SocketClient)
+            lock (_SocketLock)
             {
                 try
                 {
@@ -838,7 +851,7 @@ namespace PBXCommunicator
         /// </summary>
         private void ConnectSocketClient()
         {
-            lock (_SocketClient)
+            lock (_SocketLock)
             {
                 try
                 {
@@ -865,7 +878,7 @@ namespace PBXCommunicator
 
         private void DisconnectSocketClient()
         {
-            lock (_SocketClient)
+            lock (_SocketLock)
             {
                 try
                 {

@@ -164,6 +164,8 @@ namespace ZuluintegrationCenterMac
 				_timer = NSTimer.CreateRepeatingScheduledTimer(TimeSpan.FromMilliseconds(500), (NSTimer time)=>{
 					OnAppTimer();
 				});
+				// The common modes keep it firing while a modal window, such as the config window, runs.
+				NSRunLoop.Current.AddTimer(_timer, NSRunLoopMode.Common);
 			}
 		}
 		/*!

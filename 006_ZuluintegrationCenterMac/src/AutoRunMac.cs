@@ -18,6 +18,8 @@ namespace ZuluintegrationCenterMac
             process1.StartInfo.CreateNoWindow = true;
             // Assumes the app is installed at /Applications/ZuluMac.app.
             process1.StartInfo.Arguments = "-e 'tell application \"System Events\" to make login item at end with properties {path:\"/Applications/ZuluMac.app\", hidden:false}'";
+            process1.EnableRaisingEvents = true;
+            process1.Exited += (s, e) => process1.Close();
             process1.Start();
         }
 
@@ -30,8 +32,10 @@ namespace ZuluintegrationCenterMac
             process1.StartInfo.RedirectStandardOutput = true;
             process1.StartInfo.CreateNoWindow = true;
             // Removes the login item by the name ZuluMac; neither method waits for the script or
-            // checks its result.
+            // checks its result, and each releases its process once the script ends.
             process1.StartInfo.Arguments = "-e 'tell application \"System Events\" to delete login item \"ZuluMac\"'";
+            process1.EnableRaisingEvents = true;
+            process1.Exited += (s, e) => process1.Close();
             process1.Start();
         }
     }   

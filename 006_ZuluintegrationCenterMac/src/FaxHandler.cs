@@ -16,20 +16,27 @@ namespace ZuluintegrationCenterMac
         {
             foreach (FileFaxData_String faxFileData in inFaxData.Files)
             {
-                // The name uses a per-second timestamp, so several files saved in the same second
-                // get the same name, and each one replaces the file saved before it.
+                // The name uses a per-second timestamp; a name taken already in that second gets a
+                // number: FaxFile_20240102030405_2.pdf.
+                string stamp = DateTime.Now.ToString("yyyyMMddHHmmss");
                 string faxFileName = String.Format("{0}/{1}_{2}.{3}", faxFolder, "FaxFile",
-                    DateTime.Now.ToString("yyyyMMddHHmmss"), MIMEAssistant.GetFileExt(faxFileData.MimeType));
+                    stamp, MIMEAssistant.GetFileExt(faxFileData.MimeType));
+                for (int n = 2; File.Exists(faxFileName); n++)
+                {
+                    faxFileName = String.Format("{0}/{1}_{2}_{3}.{4}", faxFolder, "FaxFile",
+                        stamp, n, MIMEAssistant.GetFileExt(faxFileData.MimeType));
+                }
                 // Save the received fax
                 try
                 {
                     // Creates the folder on demand. A failure is logged and the loop moves on to
                     // the next file.
                     Directory.CreateDirectory(faxFolder);
-                    FileStream f = File.Create(faxFileName);
                     byte[] data = Base64Converter.ConvertFromBase64(faxFileData.Base64);
-                    f.Write(data, 0, data.Length);
-                    f.Close();
+                    using (FileStream f = File.Create(faxFileName))
+                    {
+                        f.Write(data, 0, data.Length);
+                    }
                     
                 }
                 catch (Exception ex)

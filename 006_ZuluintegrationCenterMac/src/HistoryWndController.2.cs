@@ -102,10 +102,12 @@ namespace ZuluintegrationCenterMac
                     if (_onClockItemCol != null)
                     {
                         var tv = o as NSTableView;
-                        // A double-click on the header or on an empty area gives -1 here, and the
-                        // TableColumns lookup below does not guard against that.
+                        // A double-click on the header or on an empty area gives -1 here, and is
+                        // not on an item.
                         var row = tv.ClickedRow;
                         var col = tv.ClickedColumn;
+                        if (row < 0 || col < 0)
+                            return;
                         var column = tv.TableColumns()[col];
                         var item = (tv.DataSource as HistoryDataSource).GetItemByRow((int)row);
                         if (item != null)

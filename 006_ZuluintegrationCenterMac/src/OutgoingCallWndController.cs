@@ -87,9 +87,8 @@ namespace ZuluintegrationCenterMac
 					MessageText = "The phone number has an invalid format",
 				};
 				alert.RunModal ();
+				return;
 			}
-			// This runs on both branches, so an invalid number also closes the dialog after its
-			// alert.
 			CloseDialog(sender);
 		}
 		/*!

@@ -121,14 +121,13 @@ namespace ZuluintegrationCenterMac
         private void OnSendClick(NSObject sender)
         {
             var recipientPhone = tbRecipientPhone.StringValue.Trim();
-            // This is lazy: the streams open only when the sequence is enumerated, and
-            // FirstOrDefault opens the first file just to test that the list is not empty.
+            // This is lazy: the streams open only when the sequence is enumerated, by the send.
             var sendFaxData = _faxData.Files.Select(f => new FileFaxData_Stream { Stream = new FileStream(f.FullName, FileMode.Open, FileAccess.Read), MimeType = MIMEAssistant.GetMIMEType(f.FullName) });
             var generalConfig = General.Get();
 
             if (Regex.IsMatch(recipientPhone, Const.PhoneCheckRegex))
             {
-                if (sendFaxData.FirstOrDefault() != null)
+                if (_faxData.Files.Count > 0)
                 {
                     foreach (var fi in _faxData.Files)
                     {

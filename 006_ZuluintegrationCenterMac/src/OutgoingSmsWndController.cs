@@ -112,12 +112,17 @@ namespace ZuluintegrationCenterMac
         private void OnSend(NSObject sender)
         {
             string phone = RecipientPhone.StringValue.Trim();
-            // SelectedValue is read before validation, so an empty sender list fails here rather
-            // than at send time.
+            // SelectedValue is null when no sender is selected, as with an empty sender list.
+            if (MyPhone.SelectedValue == null)
+            {
+                var alert = new NSAlert { MessageText = "No sender phone number selected" };
+                alert.RunModal();
+                return;
+            }
             string myPhone = MyPhone.SelectedValue.ToString();
   
             // Only numbers matching the shared phone pattern are sent; any other input shows an
-            // alert and the dialog still closes.
+            // alert and the dialog stays open for a correction.
             if (Regex.IsMatch(phone, Const.PhoneCheckRegex))
             {
                 var pbxCommunicator = PBXCommunicator.PBXCommunicator.Get();
@@ -133,9 +138,8 @@ namespace ZuluintegrationCenterMac
             {
                 var alert = new NSAlert { MessageText = "The phone number has an invalid format" };
                 alert.RunModal();
+                return;
             }
-            // Reached on both paths, so a rejected number also ends the dialog and the typed text
-            // is lost.
             CloseDialog(sender);
         }
 

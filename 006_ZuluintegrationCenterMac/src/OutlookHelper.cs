@@ -29,6 +29,7 @@ namespace ZuluintegrationCenterMac
             {
                 result += process.StandardOutput.ReadToEnd();
             }
+            process.Close();
 
             return result;
         }
@@ -42,7 +43,7 @@ namespace ZuluintegrationCenterMac
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.CreateNoWindow = true;
             // Waits 15 seconds after activation, then opens every contact whose display name
-            // matches exactly. The process is not awaited.
+            // matches exactly. The process is not awaited, and is released once it ends.
             process.StartInfo.Arguments = "-e 'tell application \"Microsoft Outlook\" to activate' " +
                 "-e 'delay 15' " +
                 "-e 'tell application \"Microsoft Outlook\"' " +
@@ -53,6 +54,8 @@ namespace ZuluintegrationCenterMac
                 "-e 'end if' " +
                 "-e 'end repeat' " +
                 "-e 'end tell'";
+            process.EnableRaisingEvents = true;
+            process.Exited += (s, e) => process.Close();
             process.Start();
         }
 

@@ -136,9 +136,23 @@ namespace Foundation
 		}
 	}
 
+	public enum NSRunLoopMode { Default, Common }
+
+	/// <summary>The main loop: a timer added for its common modes fires while a modal window runs too.</summary>
+	public class NSRunLoop : NSObject
+	{
+		public static NSRunLoop Current { get; } = new NSRunLoop ();
+
+		public void AddTimer (NSTimer timer, NSRunLoopMode forMode)
+		{
+			timer.InModal |= forMode == NSRunLoopMode.Common;
+		}
+	}
+
 	public class NSTimer : NSObject
 	{
 		Timer _timer;
+		internal bool InModal;
 
 		/// <summary>Fires on the main loop; as in Cocoa's default mode, not while a modal window runs.</summary>
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan interval, Action<NSTimer> block)
@@ -149,7 +163,7 @@ namespace Foundation
 				if (Interlocked.Exchange (ref pending, 1) == 0)
 					NSApplication.Queue.Add (() => {
 						pending = 0;
-						if (t._timer != null && !NSApplication.SharedApplication.InModal)
+						if (t._timer != null && (t.InModal || !NSApplication.SharedApplication.InModal))
 							block (t);
 					});
 			}, null, interval, interval);

@@ -102,7 +102,7 @@ namespace App.Tests
             var sent = DateTime.Now;
             App.TheStorageFolderFaxes.AddOutgoing(fax, sent);
 
-            NSApplication.TypeLines("menu Fax History", "doubleclick 0 Folder", "press OnClose:");
+            NSApplication.TypeLines("menu Fax History", "doubleclick -1 Folder", "doubleclick 0 Folder", "press OnClose:");
             var folder = Path.Combine(_dir, "Faxes", "O_" + sent.ToString("yyyy-MM-dd_HH-mm-ss_fff"));
             Assert.Contains("columns: Date & Time | Dir | Phone | Files | Folder", Screen);
             Assert.Contains("| Outgoing | 5559876 | 1 | " + new Uri(folder).AbsoluteUri, Screen);
@@ -132,11 +132,17 @@ namespace App.Tests
         }
 
         [Fact]
-        public void DialogsAlertOnAnInvalidNumberNoFilesAndATooLargeFile()
+        public void DialogsAlertOnAnInvalidNumberNoSenderNoFilesAndATooLargeFileAndStayOpen()
         {
             Command(IntCommandName.OutgoingCall, "5551234");
-            NSApplication.TypeLines("set PhoneNumber abc", "press OnCall:");
-            Assert.Contains("[alert] The phone number has an invalid format" + Environment.NewLine + "[window closed] Outgoing call", Screen);
+            NSApplication.TypeLines("set PhoneNumber abc", "press OnCall:", "press OnClose:");
+            Assert.Contains("[alert] The phone number has an invalid format", Screen);
+            Assert.DoesNotContain("no control", Screen);
+
+            Command(IntCommandName.OutgoingSms, "5550001", "Hi");
+            NSApplication.TypeLines("press OnSend:", "press OnClose:");
+            Assert.Contains("[alert] No sender phone number selected", Screen);
+            Assert.DoesNotContain("no control", Screen);
 
             var pdf = Path.Combine(_dir, "big.pdf");
             File.WriteAllText(pdf, "%PDF");

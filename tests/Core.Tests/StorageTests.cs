@@ -52,14 +52,27 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void SmsHistoryListsNewestFirst()
+        public void SmsHistoryListsNewestFirstAndSavesQuickAdditionsOneAtATime()
         {
-            var sms = new StorageFolderSms(NewFolder(), 10, TimeSpan.FromDays(14));
+            var log = new log4net.Appender.MemoryAppender();
+            log4net.Config.BasicConfigurator.Configure(log);
+            var folder = NewFolder();
+            var sms = new StorageFolderSms(folder, 10, TimeSpan.FromDays(14));
             sms.AddIncoming(new InSmsData { PhoneNumber = "1", Message = "a" }, DateTime.Now.AddHours(-2));
             sms.AddIncoming(new InSmsData { PhoneNumber = "2", Message = "b" }, DateTime.Now);
             sms.AddIncoming(new InSmsData { PhoneNumber = "3", Message = "c" }, DateTime.Now.AddHours(-1));
 
             Assert.Equal(new[] { "2", "3", "1" }, sms.GetItems().Select(i => i.Data.Phone));
+
+            for (int i = 4; i <= 20; i++)
+            {
+                sms.AddIncoming(new InSmsData { PhoneNumber = i.ToString(), Message = "m" }, DateTime.Now.AddHours(-i));
+            }
+            Thread.Sleep(2000);
+            var restarted = new StorageFolderSms(folder, 10, TimeSpan.FromDays(14));
+            restarted.Read();
+            Assert.Equal(20, restarted.GetItems().Count());
+            Assert.DoesNotContain(log.GetEvents(), e => e.RenderedMessage.StartsWith("Error writing storage"));
         }
 
         [Fact]

@@ -154,8 +154,9 @@ namespace PBX.Tests
         public void Job07_OutgoingSmsIsSentRecordedAndNotified()
         {
             F.App.BeginInvokeOnMainThread(() => F.App.Controller.OutgoingSms("5559876", "Hello Bob", F.App));
-            NSApplication.TypeLines("set MyPhone 15550002000", "press OnSend:");
+            NSApplication.TypeLines("set MyPhone 15550002000", "set RecipientPhone abc", "press OnSend:", "set RecipientPhone 5559876", "press OnSend:");
             WaitFor(() => Screen.Contains("[notification] Zulu: Outgong SMS success"));
+            Assert.Contains("[alert] The phone number has an invalid format", Screen);
             Assert.Contains("SMS from 15550002000 to 5559876: Hello Bob", Pbx);
             Assert.Contains(F.App.TheStorageFolderSMS.GetItems(), i => i.Direction == StorageItem<StorageSMSData>.EDirection.Outgoing
                             && i.Data.Phone == "5559876" && i.Data.MyPhone == "15550002000" && i.Data.Message == "Hello Bob");
@@ -197,17 +198,19 @@ namespace PBX.Tests
         {
             var page = Path.Combine(F.Dir, "page.pdf");
             File.WriteAllText(page, "%PDF-1.4 page");
+            File.WriteAllText(page + "2.pdf", "%PDF-1.4 page2");
             var incoming = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ZuluFiles", "IncomingFiles");
             if (Directory.Exists(incoming))
                 Directory.Delete(incoming, true);
 
-            F.Server.Type("fax 5554444 " + page);
+            F.Server.Type("fax 5554444 " + page + " " + page + "2.pdf");
             WaitFor(() => Screen.Contains("[notification] Zulu: Fax from: 5554444"));
 
             WaitFor(() => F.App.TheStorageFolderFaxes.GetItems().Any(i => i.Data.Phone == "5554444"));
-            Assert.Equal("%PDF-1.4 page", File.ReadAllText(Directory.GetFiles(incoming, "*.pdf").Single()));
+            var pages = new[] { "%PDF-1.4 page", "%PDF-1.4 page2" };
+            Assert.Equal(pages, Directory.GetFiles(incoming, "*.pdf").Select(File.ReadAllText).OrderBy(t => t));
             var item = F.App.TheStorageFolderFaxes.GetItems().Single(i => i.Data.Phone == "5554444");
-            Assert.Equal("%PDF-1.4 page", File.ReadAllText(Directory.GetFiles(item.Data.FileFolder).Single()));
+            Assert.Equal(pages, Directory.GetFiles(item.Data.FileFolder).Select(File.ReadAllText).OrderBy(t => t));
         }
     }
 }

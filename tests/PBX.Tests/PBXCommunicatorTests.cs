@@ -129,7 +129,7 @@ namespace PBX.Tests
         }
 
         [Fact]
-        public void OnlyTheEnabledAppsAreSubscribed()
+        public void OnlyTheEnabledAppsAreSubscribedAndAnSmsWithoutDidsGoesWithoutSender()
         {
             _Server.Stop();
             StartServer(new List<string> { "call" });
@@ -140,6 +140,9 @@ namespace PBX.Tests
             Assert.False(config.EnabledSms || config.EnabledFax);
             Assert.DoesNotContain("subscribes to sms", Printed);
             Assert.DoesNotContain("subscribes to fax", Printed);
+
+            c.OutgoingSms(null, "5559876", "Hi");
+            WaitFor(() => Raised("sms error: Not an SMS DID"));
         }
 
         [Fact]
@@ -182,9 +185,24 @@ namespace PBX.Tests
         }
 
         [Fact]
-        public void ARestartedServerIsReconnectedOnTheNextTick()
+        public void AConnectionThatNeverOpenedOrWasLostIsReopenedOnTheNextTick()
         {
-            var c = LoggedIn();
+            _Server.Stop();
+            var silent = new TcpListener(IPAddress.Loopback, _Port);
+            silent.Start();
+            var c = Connect("alice", "alice123");
+            using (silent.AcceptTcpClient())
+            {
+                silent.Stop();
+                StartServer(null);
+                Thread.Sleep(500);
+                Assert.Equal(PBXCommunicatorStatus.Starting, c.Status);
+                Configuration.General.Get().DisconnectTimeout = -1;
+                c.OnTimer();
+                Configuration.General.Get().DisconnectTimeout = 5000;
+                WaitFor(() => c.Status == PBXCommunicatorStatus.LoggedIn);
+            }
+
             _Server.Stop();
             WaitFor(() => c.Status == PBXCommunicatorStatus.Disconnected);
 
@@ -230,7 +248,7 @@ namespace PBX.Tests
         }
 
         /// <summary>A server that logs anyone in, answers a call without a status and an SMS
-        /// with a message that is not an object.</summary>
+        /// with a message that is not an object, and pushes a call without caller information.</summary>
         class CarelessPbx : WebSocketBehavior
         {
             protected override void OnMessage(MessageEventArgs e)
@@ -250,11 +268,19 @@ namespace PBX.Tests
                     }
                     Send(reply.ToString());
                 }
+                else if ((string)command["command"] == "pull" && (string)command["type"] == "config")
+                {
+                    Send(new JObject { ["actionid"] = command["id"], ["brand"] = "B", ["apps"] = new JArray("call"), ["user"] = null }.ToString());
+                }
+                else if ((string)command["command"] == "subscribe" && (string)command["type"] == "call")
+                {
+                    Send("{\"command\":\"subscription\",\"type\":\"call\",\"data\":{\"action\":\"inbound\",\"callin\":\"5551234\"}}");
+                }
             }
         }
 
         [Fact]
-        public void RepliesWithoutStatusOrReadableMessageAreInvalidResponses()
+        public void RepliesWithoutStatusOrReadableMessageAreInvalidResponsesAndACallWithoutCallerIsRaised()
         {
             _Server.Stop();
             _Server = null;
@@ -268,6 +294,8 @@ namespace PBX.Tests
             c.OutgoingSms("15550001000", "5559876", "Hi");
             WaitFor(() => Raised("call error: Invalid response from the PBX"));
             WaitFor(() => Raised("sms error: Invalid response from the PBX: "));
+            WaitFor(() => _Call != null);
+            Assert.Equal("", _Call.PhoneNumber);
         }
     }
 }
