@@ -154,7 +154,7 @@ namespace Foundation
 		Timer _timer;
 		internal bool InModal;
 
-		/// <summary>Fires on the main loop; as in Cocoa's default mode, not while a modal window runs.</summary>
+		/// <summary>Fires on the main loop; as in Cocoa's default mode, not while a modal window runs, unless added for the common modes.</summary>
 		public static NSTimer CreateRepeatingScheduledTimer (TimeSpan interval, Action<NSTimer> block)
 		{
 			var t = new NSTimer ();
