@@ -71,6 +71,22 @@ namespace App.Tests
             Assert.Contains("txPBXUserName: bob", Screen.Substring(Screen.LastIndexOf("[window] Configuration")));
         }
 
+        /// <summary>
+        /// Waits until the saved file holds the text, reading it with the save's writes allowed (a
+        /// plain read would make a save starting meanwhile fail), then gives the save time to close it.
+        /// </summary>
+        static void WaitSaved(string file, string text)
+        {
+            SpinWait.SpinUntil(() =>
+            {
+                if (!File.Exists(file))
+                    return false;
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd().Contains(text);
+            }, 5000);
+            Thread.Sleep(100);
+        }
+
         [Fact]
         public void Job12_SmsHistoryShowsStoredEntriesAndRefreshRereadsThem()
         {
@@ -78,10 +94,10 @@ namespace App.Tests
             App.TheStorageFolderSMS.AddIncoming(new InSmsData { PhoneNumber = "5551234", Message = "first" }, DateTime.Now);
             var other = new StorageFolderSms(_dir, 10, TimeSpan.FromDays(14));
             var file = Path.Combine(_dir, "ZuluStorage_StorageSMSData.xml");
-            SpinWait.SpinUntil(() => File.Exists(file) && File.ReadAllText(file).Contains("first"), 5000);
+            WaitSaved(file, "first");
             other.Read();
             other.AddIncoming(new InSmsData { PhoneNumber = "5550000", Message = "second" }, DateTime.Now);
-            SpinWait.SpinUntil(() => File.ReadAllText(file).Contains("second"), 5000);
+            WaitSaved(file, "second");
 
             NSApplication.TypeLines("menu SMS History", "press OnRefresh:", "press OnClose:");
             var beforeRefresh = Screen.Substring(0, Screen.IndexOf("[table]"));
