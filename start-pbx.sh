@@ -7,7 +7,7 @@ set -e
 cd "$(dirname "$0")"
 dir=stubs/PBXServer
 exe=$dir/bin/Debug/net48/PBXServer.exe
-if [ ! -f "$exe" ] || [ -n "$(find $dir/*.cs $dir/*.csproj 002_Common/src -newer "$exe" | head -1)" ]; then
+if [ ! -f "$exe" ] || [ -n "$(find $dir/*.cs $dir/*.csproj Common/src -newer "$exe" | head -1)" ]; then
 	dotnet build $dir -nologo -v q
 fi
 cert=$dir/cert

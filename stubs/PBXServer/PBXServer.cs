@@ -1,4 +1,4 @@
-// Stand-in for the PBX (office phone server) that 005_PBXCommunicator connects to: a WebSocket
+// Stand-in for the PBX (office phone server) that PBXCommunicator connects to: a WebSocket
 // server on loopback (wss with the given certificate, or plain ws) holding its users, brand, apps,
 // SMS DIDs and presence states in pbxserver.json. Typed lines on standard input do what the
 // phone network's side would: an inbound call, an SMS, a fax, a presence change.

@@ -1,5 +1,5 @@
 // Stand-in for one client connection to the PBX (office phone server): it answers the commands
-// that 005_PBXCommunicator sends (login, pull, subscribe, unsubscribe, push) and keeps what this
+// that PBXCommunicator sends (login, pull, subscribe, unsubscribe, push) and keeps what this
 // connection has subscribed to.
 using System;
 using System.Collections.Generic;

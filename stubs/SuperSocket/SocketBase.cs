@@ -1,5 +1,5 @@
 // Stand-in for SuperSocket.SocketBase (SuperSocket.Engine), which the package registry does not
-// serve: only what the integration server (001) calls.
+// serve: only what the integration server calls.
 using System;
 
 namespace SuperSocket.SocketBase

@@ -1,5 +1,5 @@
 // Stand-in for SuperSocket.WebSocket, which the package registry does not serve: a WebSocket
-// server with only what the integration server (001) calls. The WebSocket work is handed on to
+// server with only what the integration server calls. The WebSocket work is handed on to
 // websocket-sharp's server, bound to loopback.
 using System;
 using System.Collections.Concurrent;
