@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using AppKit;
 using Foundation;
@@ -7,106 +6,165 @@ using ZuluStorage;
 
 namespace ZuluintegrationCenterMac
 {
-    [Register ("HistoryWndController")]
     public partial class HistoryWndController : NSWindowController
     {
+        #region Private fields
+
+        private IHistoryFormContext _formContext;
         /// <summary>
-        /// Table source driven by the form context. Each column identifier is the column index as
-        /// text.
+        /// Optional double-click callback; when it is null, double-clicks do nothing.
         /// </summary>
-        private class HistoryDataSource : NSTableViewDataSource
+        private readonly OnClickItemCol _onClockItemCol;
+
+        #endregion
+
+        #region Constructors
+
+        // Called when created from unmanaged code
+        public HistoryWndController(IntPtr handle)
+            : base(handle)
         {
-            private IHistoryFormContext _FormContext;
-            private List<object> _Items;
+        }
 
-            public HistoryDataSource (IHistoryFormContext formContext)
+        // Called when created directly from a XIB file
+        [Export("initWithCoder:")]
+        public HistoryWndController(NSCoder coder)
+            : base(coder)
+        {
+        }
+
+        // Call to load from the XIB/NIB file
+        public HistoryWndController(IHistoryFormContext formContext, OnClickItemCol onClickItemCol)
+            : base("HistoryWnd")
+        {
+            _formContext = formContext;
+            _onClockItemCol = onClickItemCol;
+        }
+
+        #endregion
+
+        public delegate void OnClickItemCol (object item, string colTitle);
+
+        #region Methods
+
+        public override void AwakeFromNib()
+        {
+            base.AwakeFromNib();
+            // The table is built before the title is set, and both depend on the form context
+            // given to the constructor.
+            SetupTable();
+            Window.Title = _formContext.Title;
+        }
+
+        // Strongly typed window accessor
+        public new HistoryWnd Window
+        {
+            get { return (HistoryWnd)base.Window; }
+        }
+
+        private void CloseDialog(NSObject sender)
+        {
+            Window.OrderOut(sender);
+            Window.Close();
+            NSApplication.SharedApplication.StopModal();
+        }
+
+        private void SetupTable()
+        {
+            var tableView = vwHistory.DocumentView as NSTableView;
+
+            // Removes the columns defined in the nib so that only the context's columns are shown.
+            foreach (var c in tableView.TableColumns())
             {
-                _FormContext = formContext;
-                // Items are cached here for the row count and are only refreshed by Reread.
-                _Items = _FormContext.GetItems ();
+                tableView.RemoveColumn(c);
             }
-
-            [Export ("numberOfRowsInTableView:")]
-            public int numberOfRowsInTableView (NSTableView table)
+            for (var i = 0; i < _formContext.GetColumnCount(); i++)
             {
-                return _Items.Count;
+                var col = new NSTableColumn
+                              {
+                                  Identifier = i.ToString(),
+                                  Editable = false,
+                                  Title = _formContext.GetColumnTitle(i)
+                              };
+                tableView.AddColumn(col);
+                col.ResizingMask = NSTableColumnResizing.UserResizingMask |
+                                         NSTableColumnResizing.Autoresizing;
             }
+            tableView.AllowsColumnResizing = true;
 
-            [Export ("tableView:objectValueForTableColumn:row:")]
-            public NSObject objectValueForTableColumn (NSTableView table, NSTableColumn col, int row)
-            {
-                // The identifier must parse as an int; SetupTable assigns "0", "1" and so on.
-                var idx = int.Parse (col.Identifier);
-                // Cell values are fetched from a fresh GetItems call, not the cached list, so the
-                // cells can differ from the row count until Reread runs.
-                var item = _FormContext.GetItems ()[row];
-                if (idx < _FormContext.GetColumnCount ())
+            HistoryDataSource dataSource =
+                            new HistoryDataSource(_formContext);
+            tableView.DataSource = dataSource;
+            tableView.ReloadData();
+
+            tableView.DoubleClick += (o, e) =>
                 {
-                    switch (_FormContext.GetColumnType (idx))
+                    if (_onClockItemCol != null)
                     {
-                        case HistoryColumnType.Text:
-                            return new NSString (GetItemString (item, idx));
-                        case HistoryColumnType.Link:
-                            return new NSUrl (GetItemString (item, idx), string.Empty);
-                        default:
-                            return new NSString (string.Empty);
+                        var tv = o as NSTableView;
+                        // A double-click on the header or on an empty area gives -1 here, and is
+                        // not on an item.
+                        var row = tv.ClickedRow;
+                        var col = tv.ClickedColumn;
+                        if (row < 0 || col < 0)
+                            return;
+                        var column = tv.TableColumns()[col];
+                        var item = (tv.DataSource as HistoryDataSource).GetItemByRow((int)row);
+                        if (item != null)
+                            _onClockItemCol (item, column.Title);
                     }
-                }
-                return new NSString (string.Empty);
-            }
+                };
+        }
+        #endregion
 
-            public void Reread ()
+        #region Actions
+
+        [Action("OnClose:")]
+        private void OnClose(NSButton sender)
+        {
+            CloseDialog(sender);
+        }
+
+        [Action("OnRefresh:")]
+        private void OnRefresh(NSButton sender)
+        {
+            // Reloads the storage and then refreshes the cached items before the table is redrawn.
+            var tableView = vwHistory.DocumentView as NSTableView;
+            (tableView.DataSource as HistoryDataSource).Reread();
+            tableView.ReloadData();
+        }
+        #endregion
+
+        #region Outlets
+
+        [Outlet]
+        private NSButton btnClose { get; set; }
+
+        [Outlet]
+        private NSButton btnRefresh { get; set; }
+
+        [Outlet]
+        private NSScrollView vwHistory { get; set; }
+
+        private void ReleaseDesignerOutlets()
+        {
+            if (btnClose != null)
             {
-                _FormContext.RereadStorage ();
-                _Items = _FormContext.GetItems ();
+                btnClose.Dispose();
+                btnClose = null;
             }
-
-            public object GetItemByRow(int row)
+            if (btnRefresh != null)
             {
-                // Returns null for a row past the end. A negative row is not checked.
-                if (row < _Items.Count)
-                    return _Items [row];
-                return null;
+                btnRefresh.Dispose();
+                btnRefresh = null;
             }
-
-            private string GetItemString (object item, int col)
+            if (vwHistory != null)
             {
-                if (col < _FormContext.GetColumnCount ())
-                {
-                    string propBind = _FormContext.GetColumnBinding (col);
-                    var value = GetPropValue (item, propBind);
-
-                    if (value != null)
-                        return value.ToString ();
-                    return string.Empty;
-                }
-                return string.Empty;
-            }
-
-            private static object GetPropValue(object obj, string propName)
-            {
-                // A dotted binding such as "A.B" is followed one property at a time, and it
-                // returns null as soon as a value or property is missing.
-                string[] nameParts = propName.Split('.');
-                if (nameParts.Length == 1)
-                {
-                    // A plain name is read directly, so an unknown property name throws here
-                    // instead of returning null.
-                    return obj.GetType().GetProperty(propName).GetValue(obj, null);
-                }
-
-                foreach (string part in nameParts)
-                {
-                    if (obj == null) { return null; }
-
-                    Type type = obj.GetType();
-                    System.Reflection.PropertyInfo info = type.GetProperty(part);
-                    if (info == null) { return null; }
-
-                    obj = info.GetValue(obj, null);
-                }
-                return obj;
+                vwHistory.Dispose();
+                vwHistory = null;
             }
         }
+
+        #endregion
     }
 }
