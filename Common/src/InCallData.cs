@@ -2,9 +2,8 @@ namespace Common
 {
     /// <summary>
     /// How an incoming call is popped: a URL opened in the browser or a contact opened in Outlook.
-    /// Web and Outlook are the names the app reads for Url and Contact.
     /// </summary>
-    public enum InCallType { None, Url, Contact, Web = Url, Outlook = Contact }
+    public enum InCallType { None, Url, Contact }
 
     public class InCallData
     {

@@ -395,28 +395,28 @@ namespace ZuluintegrationCenterMac
 		/*!
 		* \brief Open call link with browser or outlook
 		*/
-		private void OpenCallLink(InCallData dc){
-			if (dc != null) {
+		private void OpenCallLink(InCallData inCallData){
+			if (inCallData != null) {
 			    try {
-			        switch (dc.Type) {
+			        switch (inCallData.Type) {
 				        // Browser
-						case Common.InCallType.Web:
+						case Common.InCallType.Url:
 				            // Open url
 				            Uri webUri;
 				            // Only absolute http or https URLs are opened, so other schemes in a
 				            // call link never reach Process.Start.
-				            if (Uri.TryCreate (dc.Url, UriKind.Absolute, out webUri)
+				            if (Uri.TryCreate (inCallData.Url, UriKind.Absolute, out webUri)
 				                && (webUri.Scheme == Uri.UriSchemeHttp || webUri.Scheme == Uri.UriSchemeHttps)) {
 				                Process.Start (webUri.AbsoluteUri);
 				            } else {
-				                _Logger.ErrorFormat ("Call link is not a web address: {0}", dc.Url);
+				                _Logger.ErrorFormat ("Call link is not a web address: {0}", inCallData.Url);
 				            }
 				            break;
 				        // Outlook
-						case Common.InCallType.Outlook:
+						case Common.InCallType.Contact:
 				            // Popup outlook contact info
 				            try {
-				                OutlookHelper.SelectOutlookContact (dc.Url);
+				                OutlookHelper.SelectOutlookContact (inCallData.Url);
 				            }
 				            catch (Exception ex) {
 				                _Logger.ErrorFormat ("Outlook contact info display error: {0}", ex.Message);
