@@ -327,18 +327,18 @@ namespace ZuluintegrationCenterMac
 			// A new submenu replaces the old one, so states that are no longer offered disappear.
 			_itemPresenseState.Submenu = new NSMenu ();
 			foreach (string st in states) {
-				NSMenuItem itmOtherState = new NSMenuItem (st);
+				NSMenuItem itemState = new NSMenuItem (st);
 				if (string.Compare (state, st, true) == 0) {
-					itmOtherState.State = NSCellStateValue.On;
+					itemState.State = NSCellStateValue.On;
 				}
-				itmOtherState.Activated += (sender, e) => {
+				itemState.Activated += (sender, e) => {
 					if (communicator.Status == PBXCommunicatorStatus.LoggedIn) {
 						// st is the loop variable; C# foreach makes a fresh variable on each pass,
 						// so each item sets its own state.
 						communicator.SetPresenceState (st);
 					}
 				};
-				_itemPresenseState.Submenu.AddItem (itmOtherState);            
+				_itemPresenseState.Submenu.AddItem (itemState);            
 			}
 		}
 		/*!

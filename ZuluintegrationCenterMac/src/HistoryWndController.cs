@@ -14,7 +14,7 @@ namespace ZuluintegrationCenterMac
         /// <summary>
         /// Optional double-click callback; when it is null, double-clicks do nothing.
         /// </summary>
-        private readonly OnClickItemCol _onClockItemCol;
+        private readonly OnClickItemCol _onClickItemCol;
 
         #endregion
 
@@ -38,7 +38,7 @@ namespace ZuluintegrationCenterMac
             : base("HistoryWnd")
         {
             _formContext = formContext;
-            _onClockItemCol = onClickItemCol;
+            _onClickItemCol = onClickItemCol;
         }
 
         #endregion
@@ -99,7 +99,7 @@ namespace ZuluintegrationCenterMac
 
             tableView.DoubleClick += (o, e) =>
                 {
-                    if (_onClockItemCol != null)
+                    if (_onClickItemCol != null)
                     {
                         var tv = o as NSTableView;
                         // A double-click on the header or on an empty area gives -1 here, and is
@@ -111,7 +111,7 @@ namespace ZuluintegrationCenterMac
                         var column = tv.TableColumns()[col];
                         var item = (tv.DataSource as HistoryDataSource).GetItemByRow((int)row);
                         if (item != null)
-                            _onClockItemCol (item, column.Title);
+                            _onClickItemCol (item, column.Title);
                     }
                 };
         }

@@ -38,10 +38,10 @@ namespace ZuluintegrationCenterMac
             Initialize();
         }
 
-        public OutgoingFaxWndController(AppDelegate appDelegate, OutFaxData ofd)
+        public OutgoingFaxWndController(AppDelegate appDelegate, OutFaxData faxData)
             : base("OutgoingFaxWnd")
         {
-            _faxData = ofd;
+            _faxData = faxData;
             _AppDelegate = appDelegate;
             Initialize();
         }
@@ -87,10 +87,10 @@ namespace ZuluintegrationCenterMac
             var result = op.RunModal();
             if (result == 1)
             {
-                foreach (var sFileInfo in op.Filenames)
+                foreach (var fileName in op.Filenames)
                 {
                     // The same file can be added twice; nothing removes duplicates.
-                    _faxData.Files.Add(new FileInfo(sFileInfo));
+                    _faxData.Files.Add(new FileInfo(fileName));
                 }
                 var tableView = lbFiles.DocumentView as NSTableView;
                 tableView.ReloadData();
