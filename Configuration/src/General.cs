@@ -85,13 +85,13 @@ namespace Configuration
         [RegValue("PopupTimeout", 5, RegistryValueKind.DWord)]
         public int PopupTimeout { get; set; }
         
-        [RegValue("AutoPopup", (int)1, RegistryValueKind.DWord)]
+        [RegValue("AutoPopup", 1, RegistryValueKind.DWord)]
         public int AutoPopup { get; set; }
         
-        [RegValue("AutoCallOnClick", (int)0, RegistryValueKind.DWord)]
+        [RegValue("AutoCallOnClick", 0, RegistryValueKind.DWord)]
         public int AutoCallOnClick { get; set; }
 
-        [RegValue("AutoRun", (int)0, RegistryValueKind.DWord)]
+        [RegValue("AutoRun", 0, RegistryValueKind.DWord)]
         public int AutoRun { get; set; }
 
         /// <summary>

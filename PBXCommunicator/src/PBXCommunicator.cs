@@ -35,7 +35,6 @@ namespace PBXCommunicator
         public delegate void OnIncomingFax(InFaxData inFaxData);
         public delegate void OnResultSuccess();
         public delegate void OnResultError(string errorText);
-        delegate void OnSmsIds(IEnumerable<string> smsIds);
         public delegate void OnGetPresenceStates(IEnumerable<string> states);
 
         public event OnIncomingCall IncomingCall;
@@ -215,8 +214,7 @@ namespace PBXCommunicator
                             // next login.
                             if (_StateStorage != null)
                             {
-                                var state = _StateStorage.State;
-                                state.LastPing = SavedState.DateTimeToUnixTimestamp(DateTime.UtcNow);
+                                _StateStorage.State.LastPing = SavedState.DateTimeToUnixTimestamp(DateTime.UtcNow);
                                 _StateStorage.Write();
                             }
                         });
@@ -254,7 +252,7 @@ namespace PBXCommunicator
         {
             if (string.IsNullOrEmpty(from) && SmsIds != null && SmsIds.Count > 0)
             {
-                from = SmsIds[0].ToString();
+                from = SmsIds[0];
             }
             SendTypedCommand(
                 new PBXCommand_SendSms(from, number, text),
@@ -531,9 +529,8 @@ namespace PBXCommunicator
                                 }
                             });
 
-                    var clientSettings = Configuration.General.Get();
                     // subscribe to call events, if app is available
-                    if (clientSettings.EnabledCall)
+                    if (cfg.EnabledCall)
                     {
                         SendTypedCommand(
                                 new PBXCommand_SubscribeCall(),
@@ -580,7 +577,7 @@ namespace PBXCommunicator
                                 });
                     }
 
-                    if (clientSettings.EnabledFax)
+                    if (cfg.EnabledFax)
                     {
                         SendTypedCommand(
                              new PBXCommand_SubscribeFax(),
@@ -648,7 +645,7 @@ namespace PBXCommunicator
                                 CurrentPresenceState =  new PresenceState() 
                                 {
                                     Message = presenceData.Message != null ? presenceData.Message : string.Empty,
-                                    Type = presenceData.Type != null ? presenceData.Type.ToString() : string.Empty
+                                    Type = presenceData.Type != null ? presenceData.Type : string.Empty
                                 };
                             }
                         }
@@ -696,7 +693,7 @@ namespace PBXCommunicator
 
             if (tryCounter < Common.Const.MaxTryRandomId)
             {
-                command.Id = actionId.ToString();
+                command.Id = actionId;
 
                 // The subscription is registered before sending so a push arriving right after the
                 // reply finds its handler.

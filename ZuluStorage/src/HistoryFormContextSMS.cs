@@ -6,9 +6,6 @@ namespace ZuluStorage
     /// </summary>
     public class HistoryFormContextSMS : HistoryFormContext<StorageSMSData>
     {
-        private string v;
-        private StorageFolderSms theStorageFolderSMS;
-
         public HistoryFormContextSMS(string title, StorageFolder<StorageSMSData> storage)
             :base(title, storage)
         {

@@ -60,8 +60,7 @@ namespace ZuluStorage
         {
             try
             {
-                string theDir = Path.GetDirectoryName(_FilePath);
-                Directory.CreateDirectory(theDir);
+                Directory.CreateDirectory(Path.GetDirectoryName(_FilePath));
 
                 XmlSerializer xmlSerializer = new XmlSerializer(typeof(SavedState));
 

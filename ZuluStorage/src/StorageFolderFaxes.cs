@@ -155,14 +155,13 @@ namespace ZuluStorage
                 path = Path.Combine(fullFolder, string.Format("fax_{0}.{1}", ticks, MIMEAssistant.GetFileExt(fs.MimeType)));
             }
             var bytes = Base64Converter.ConvertFromBase64(fs.Base64);
-            // Returns the decoded byte count, which SizeOfFiles adds up.
-            var res = bytes.Length;
             using (var stream = File.Create(path))
             {
                 stream.Write(bytes, 0, bytes.Length);
             }
 
-            return res;
+            // Returns the decoded byte count, which SizeOfFiles adds up.
+            return bytes.Length;
         }
     }
 }

@@ -130,8 +130,7 @@ namespace ZuluintegrationCenterMac
 			StatusIcon = "TrayDisconnected.png";
 
 			// Setup App Controller
-			AppDelegate appDelegate = (AppDelegate)NSApplication.SharedApplication.Delegate;
-			_appDelegate = appDelegate;
+			_appDelegate = (AppDelegate)NSApplication.SharedApplication.Delegate;
 			// This is where the delegate gets its Controller; OnAppTimer depends on it being set.
 			_appDelegate.Controller = this;
 		}

@@ -332,7 +332,7 @@ namespace ZuluintegrationCenterMac
 			});
 			// Sms
 			_AppIntServer.CommandHandlers[IntCommandName.OutgoingSms] = ((cmd, session) => {
-				DispatcherCallCommand(() => { Controller.OutgoingSms(cmd.RecipientPhoneNumber, cmd.Text, this);; });
+				DispatcherCallCommand(() => { Controller.OutgoingSms(cmd.RecipientPhoneNumber, cmd.Text, this); });
 			});
 			// Fax
 			_AppIntServer.CommandHandlers[IntCommandName.OutgoingFax] = ((cmd, session) => {
